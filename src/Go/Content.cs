@@ -1,0 +1,8 @@
+namespace Go
+{
+    public enum Content {
+        Empty,
+        Black,
+        White
+    }
+}
