@@ -94,6 +94,12 @@ public class SceneEditor : MonoBehaviour
         userDataPath = Application.persistentDataPath + "/userData.json";
         InitUser();
         GetComponent<Purchaser>().InitPurchaser();
+        LanguageSetup();
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            LanguageSetup();
+            if (scene.name == "04_Problems") SetProblemsContent(GameObject.Find("ProblemsContent"));
+        };
     }
 
     public void InitUser() {
@@ -110,7 +116,7 @@ public class SceneEditor : MonoBehaviour
                 Application.Quit();
             } else
             {
-                GameObject.Find("BackButton").GetComponent<MenuButtonManager>().LoadPreviousScene();
+                GameObject.Find("BackButton").GetComponent<BackButton>().LoadPreviousScene();
             }
         }
     }
