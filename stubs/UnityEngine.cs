@@ -49,7 +49,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal bool kept, prefab;
+        internal bool kept;
         public Transform transform { get; }
         public bool activeSelf { get; private set; } = true;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -280,7 +280,6 @@ namespace UnityEngine
         public static GameObject Prefab(GameObject go)
         {
             roots.Remove(go);
-            go.prefab = true;
             return go;
         }
 
@@ -344,7 +343,7 @@ namespace UnityEngine
 
         internal static void Awake(Component c)
         {
-            if (c is MonoBehaviour && !c.gameObject.prefab && !c.destroyed) Call(c, "Awake");
+            if (c is MonoBehaviour) Call(c, "Awake");
         }
 
         static void Call(Component c, string method)
