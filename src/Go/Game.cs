@@ -11,11 +11,14 @@ namespace Go
 	{
 		public static readonly Point PassMove = new Point (-1, -1);
 
-		public int size = 19;
 		public Content[,] board = new Content[19, 19];
 		public string comment;
 		public List<Content> mainLineColors = new List<Content> ();
 		public List<Point> mainLine = new List<Point> ();
+
+		public int size {
+			get { return board.GetLength (0); }
+		}
 
 		public Content this [Point pnt] {
 			get { return board [pnt.x, pnt.y]; }
@@ -46,8 +49,7 @@ namespace Go
 		{
 			switch (ident) {
 			case "SZ":
-				size = int.Parse (value);
-				board = new Content[size, size];
+				board = new Content[int.Parse (value), int.Parse (value)];
 				break;
 			case "AB":
 				this [Point.ConvertFromSGF (value)] = Content.Black;
