@@ -23,6 +23,7 @@ public class ProfileManager : MonoBehaviour
     public void SignInSuccessful()
     {
         messageText.text = "";
+        foreach (Transform child in content.transform) Destroy(child.gameObject);
         SceneEditor.Instance.SetProfileContent(content, userNameText);
     }
 

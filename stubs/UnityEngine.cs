@@ -159,7 +159,8 @@ namespace UnityEngine
         /// <summary>Finds a child by name, active or not.</summary>
         public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
 
-        public List<Transform>.Enumerator GetEnumerator() => children.GetEnumerator();
+        // Over a copy, so that a script may destroy children while it walks them, as in the engine.
+        public List<Transform>.Enumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 
     public class MonoBehaviour : Component
