@@ -210,7 +210,7 @@ public class SceneEditor : MonoBehaviour
         foreach (string s in strList)
         {
             string languageString = s.Trim().Substring(0, 2).ToLower();
-            if (languageString=="en")
+            if (languageString=="en" && result == "")
             {
                 result = s;
             }
@@ -433,7 +433,7 @@ public class SceneEditor : MonoBehaviour
 
     public void LoadProblemsScene(string name)
     {
-        currentCategory = currentCategoryList.Find((x) => x.name.Contains(name));
+        currentCategory = currentCategoryList.Find((x) => x.name == name);
 
         SceneManager.LoadScene("04_Problems");
     }
@@ -467,6 +467,11 @@ public class SceneEditor : MonoBehaviour
     {
         if (currentUser.subscribed)
         {
+            if (currentProblem >= currentCategory.totalProblems)
+            {
+                Debug.Log(currentProblem + "highest");
+                return;
+            }
             currentProblem++;
             SceneManager.LoadScene("05_Game");
         }
@@ -500,7 +505,7 @@ public class SceneEditor : MonoBehaviour
     }
 
     public void SignInCheck(string message) {
-        ProfileManager profileManager = GameObject.Find("ProfileManager").GetComponent<ProfileManager>();
+        ProfileManager profileManager = GameObject.Find("ProfileManager")?.GetComponent<ProfileManager>();
         if (profileManager != null)
         {
             switch (message)

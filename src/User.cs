@@ -14,7 +14,7 @@ class UserData {
     public string userName;
     public string firstName;
     public string lastName;
-    public string password;
+    [NonSerialized] public string password;
     public bool previouslySignedIn;
     public List<ProblemRecord> problemRecordList;
     public bool subscribed;
@@ -117,7 +117,7 @@ public class User
                             break;
                         }
                     }
-                    switch (firebaseEx.ErrorCode)
+                    switch (firebaseEx?.ErrorCode)
                     {
                         case 38:
                             SceneEditor.Instance.SignInCheck("MissingPassword");
@@ -179,7 +179,7 @@ public class User
                             break;
                         }
                     }
-                    switch (firebaseEx.ErrorCode)
+                    switch (firebaseEx?.ErrorCode)
                     {
                         case (int)AuthError.WrongPassword:
                             SceneEditor.Instance.SignInCheck("WrongPassword");
@@ -217,8 +217,11 @@ public class User
                     string jsonUserData = snapshot.GetRawJsonValue();
 
                     UserDataForFirebase newUserInfo = JsonUtility.FromJson<UserDataForFirebase>(jsonUserData);
-                    updateProblemRecordList(newUserInfo.problemRecordList);
-                    subscribed = newUserInfo.subscribed;
+                    if (newUserInfo != null)
+                    {
+                        updateProblemRecordList(newUserInfo.problemRecordList);
+                        subscribed = newUserInfo.subscribed;
+                    }
                     saveUserDataJson(false);
                     SceneEditor.Instance.SignInCheck("success");
                 }
@@ -239,7 +242,7 @@ public class User
 
         foreach (var newProblemRecord in newProblemRecordList)
         {
-            var oldProblemRecord = problemRecordList.Find((x) => x.categoryName.Contains(newProblemRecord.categoryName));
+            var oldProblemRecord = problemRecordList.Find((x) => x.categoryName == newProblemRecord.categoryName);
             if (oldProblemRecord == null)
             {
                 problemRecordList.Add(newProblemRecord);
@@ -297,7 +300,7 @@ public class User
         Debug.Log(userDataPath);
         if (File.Exists(userDataPath))
         {
-            StreamReader reader = new StreamReader(userDataPath);
+            using StreamReader reader = new StreamReader(userDataPath);
             string jsonString = reader.ReadToEnd();
 
             UserData loadedData = JsonUtility.FromJson<UserData>(jsonString);
@@ -316,7 +319,7 @@ public class User
 
     public void addProblemRecord(string categoryName, int problemNo)
     {
-        ProblemRecord problemRecord = problemRecordList.Find((x) => x.categoryName.Contains(categoryName));
+        ProblemRecord problemRecord = problemRecordList.Find((x) => x.categoryName == categoryName);
         if (problemRecord == null)
         {
             Debug.Log("ADD_NEW_RECORD");
@@ -338,7 +341,7 @@ public class User
 
     public bool solvedProblem(string categoryName, int problemNo)
     {
-        ProblemRecord problemRecord = problemRecordList.Find((x) => x.categoryName.Contains(categoryName));
+        ProblemRecord problemRecord = problemRecordList.Find((x) => x.categoryName == categoryName);
         if (problemRecord != null)
         {
             if (problemRecord.lastSolvedProblems.Contains(problemNo))
@@ -352,7 +355,7 @@ public class User
 
     public int totalSolvedProblemsInCategory(string categoryName)
     {
-        ProblemRecord problemRecord = problemRecordList.Find((x) => x.categoryName.Contains(categoryName));
+        ProblemRecord problemRecord = problemRecordList.Find((x) => x.categoryName == categoryName);
         if (problemRecord != null)
         {
             return problemRecord.lastSolvedProblems.Count;

@@ -230,6 +230,7 @@ namespace UnityEngine
 
         public static T FromJson<T>(string json)
         {
+            if (string.IsNullOrEmpty(json)) return default; // as the engine's: no JSON, no object
             T result = JsonConvert.DeserializeObject<T>(json);
             FillLists(result);
             return result;

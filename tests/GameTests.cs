@@ -218,8 +218,12 @@ public class GameTests : IDisposable
         Do("type Password abcdef", "click Sign in");
         Assert.Contains(name + "\nBasics : 1/12\nLife and Death\nLiving : 0/2\nKilling : 0/2\n", screen);
         Assert.DoesNotContain("WeakPassword", screen);
+        Assert.DoesNotContain("abcdef", File.ReadAllText(Path.Combine(dataDir, "userData.json")));
         Assert.Contains(name + "\nBasics : 1/12\n", Do("click BackButton", "click Profile"));
         Assert.Contains("WrongPassword", Do("type UserName " + name, "type Password wrong1", "click Sign in"));
+        // An account that has no record in the database yet keeps the local records.
+        Firebase.Auth.FirebaseAuth.DefaultInstance.CreateUserWithEmailAndPasswordAsync("x" + name + "@example.com", "abcdef").Wait();
+        Assert.EndsWith("x" + name + "\nBasics : 1/12\nLife and Death\nLiving : 0/2\nKilling : 0/2\n", Do("type UserName x" + name, "type Password abcdef", "click Sign in"));
     }
 
     [Fact]
