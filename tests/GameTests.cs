@@ -222,7 +222,7 @@ public class GameTests : IDisposable
         Assert.Contains(name + "\nBasics : 1/12\n", Do("click BackButton", "click Profile"));
         Assert.Contains("WrongPassword", Do("type UserName " + name, "type Password wrong1", "click Sign in"));
         // An account that has no record in the database yet keeps the local records.
-        Firebase.Auth.FirebaseAuth.DefaultInstance.CreateUserWithEmailAndPasswordAsync("x" + name + "@example.com", "abcdef").Wait();
+        Firebase.Auth.FirebaseAuth.DefaultInstance.CreateUserWithEmailAndPasswordAsync("x" + name + "@example.com", "abcdef");
         Assert.EndsWith("x" + name + "\nBasics : 1/12\nLife and Death\nLiving : 0/2\nKilling : 0/2\n", Do("type UserName x" + name, "type Password abcdef", "click Sign in"));
     }
 
