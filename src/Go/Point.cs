@@ -30,8 +30,8 @@ namespace Go
 		public static string ConvertToSGF (int x, int y)
 		{
 			byte[] bytes = new byte[2];
-			bytes [0] = (byte)((int)x + (int)'a');
-			bytes [1] = (byte)((int)y + (int)'a');
+			bytes [0] = (byte)(x + 'a');
+			bytes [1] = (byte)(y + 'a');
 			return System.Text.Encoding.ASCII.GetString (bytes);
 		}
 
@@ -52,7 +52,7 @@ namespace Go
 				byte[] bytes = System.Text.Encoding.ASCII.GetBytes (sgf);
 				// Only the first two characters are read, so "dc" gives (3,2) and a one-character
 				// string throws.
-				return new Point ((int)((int)bytes [0] - (int)'a'), (int)((int)bytes [1] - (int)'a'));
+				return new Point (bytes [0] - 'a', bytes [1] - 'a');
 			}
 		}
 	}
