@@ -119,13 +119,13 @@ public class User
                     }
                     switch (firebaseEx?.ErrorCode)
                     {
-                        case 38:
+                        case (int)AuthError.MissingPassword:
                             SceneEditor.Instance.SignInCheck("MissingPassword");
                             break;
-                        case 23:
+                        case (int)AuthError.WeakPassword:
                             SceneEditor.Instance.SignInCheck("WeakPassword");
                             break;
-                        case 8:
+                        case (int)AuthError.EmailAlreadyInUse:
                             signInUser(_userName, _password);
                             break;
                         default:
