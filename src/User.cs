@@ -203,7 +203,6 @@ public class User
 
 
             FirebaseEditorExtensions.SetEditorDatabaseUrl(FirebaseApp.DefaultInstance, FIREBASE_URL);
-            DatabaseReference reference = FirebaseDatabase.DefaultInstance.RootReference;
             FirebaseDatabase.DefaultInstance
             .GetReference("users/" + firebaseUser.UserId).GetValueAsync().ContinueWith(task2 =>
             {
@@ -234,12 +233,6 @@ public class User
     private void updateProblemRecordList(List<ProblemRecord> newProblemRecordList)
     {
         Debug.Log("RECORD");
-        List<int> beginnerList = new List<int> { 24,3,4,5 };
-        List<int> intermediateList = new List<int> { 1, 2, 3, 4, 5 };
-
-
-        var union = intermediateList.Union(beginnerList);
-
         foreach (var newProblemRecord in newProblemRecordList)
         {
             var oldProblemRecord = problemRecordList.Find((x) => x.categoryName == newProblemRecord.categoryName);
@@ -251,13 +244,6 @@ public class User
                 var unionProblemRecord = oldProblemRecord.lastSolvedProblems.Union(newProblemRecord.lastSolvedProblems);
 
                 oldProblemRecord.lastSolvedProblems = unionProblemRecord.ToList();
-
-                string listString = string.Empty;
-                foreach (var item in oldProblemRecord.lastSolvedProblems)
-                {
-                    listString += item.ToString() + ",";
-                }
-
 
                 Debug.Log(oldProblemRecord.categoryName);
             }
