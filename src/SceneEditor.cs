@@ -268,8 +268,6 @@ public class SceneEditor : MonoBehaviour
     {
         GameObject selectedGameObject = EventSystem.current.currentSelectedGameObject;
         CategoryButton categoryButton = selectedGameObject.GetComponent<CategoryButton>();
-        string catName = categoryButton.name;
-        Transform categoryPanel = selectedGameObject.transform.parent.parent;
         Transform downArrow = selectedGameObject.transform.Find("Down Arrow");
         Transform upArrow = selectedGameObject.transform.Find("Up Arrow");
         bool triggered;
