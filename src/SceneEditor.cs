@@ -128,11 +128,11 @@ public class SceneEditor : MonoBehaviour
         {
             case "02_Start":
                 SubscribeButton = GameObject.Find("Subscribe_Button");
-                Text txtBeginner = GameObject.Find("Beginner/Beginner").GetComponent<Text>();
-                txtBeginner.text = languageStrings["beginner"].ToString();
+                Text txtButton = GameObject.Find("Beginner/Beginner").GetComponent<Text>();
+                txtButton.text = languageStrings["beginner"].ToString();
                 
-                txtBeginner = SubscribeButton.transform.Find("Text").GetComponent<Text>();
-                txtBeginner.text = languageStrings["subscribe"].ToString();
+                txtButton = SubscribeButton.transform.Find("Text").GetComponent<Text>();
+                txtButton.text = languageStrings["subscribe"].ToString();
 
                 if (currentUser.subscribed)
                 {
@@ -142,12 +142,12 @@ public class SceneEditor : MonoBehaviour
                     SetButtonToSubscribeButton();
                 }
 
-                txtBeginner = GameObject.Find("Footer/Website/Text").GetComponent<Text>();
-                txtBeginner.text = languageStrings["website"].ToString();
-                txtBeginner = GameObject.Find("Footer/Shop/Text").GetComponent<Text>();
-                txtBeginner.text = languageStrings["shop"].ToString();
-                txtBeginner = GameObject.Find("Footer/Rate Us/Text").GetComponent<Text>();
-                txtBeginner.text = languageStrings["rate_us"].ToString();
+                txtButton = GameObject.Find("Footer/Website/Text").GetComponent<Text>();
+                txtButton.text = languageStrings["website"].ToString();
+                txtButton = GameObject.Find("Footer/Shop/Text").GetComponent<Text>();
+                txtButton.text = languageStrings["shop"].ToString();
+                txtButton = GameObject.Find("Footer/Rate Us/Text").GetComponent<Text>();
+                txtButton.text = languageStrings["rate_us"].ToString();
 
                 break;
             case "03_Categories":
@@ -160,8 +160,8 @@ public class SceneEditor : MonoBehaviour
     void SetButtonToProfileButton()
     {
         if (SubscribeButton == null) return;
-        Text txtBeginner = SubscribeButton.transform.Find("Text").GetComponent<Text>();
-        txtBeginner.text = languageStrings["profile"].ToString();
+        Text txtButton = SubscribeButton.transform.Find("Text").GetComponent<Text>();
+        txtButton.text = languageStrings["profile"].ToString();
 
         SubscribeButton.GetComponent<Button>().onClick = new Button.ButtonClickedEvent();
         SubscribeButton.GetComponent<Button>().onClick.AddListener(LoadProfileScene);
@@ -170,8 +170,8 @@ public class SceneEditor : MonoBehaviour
     void SetButtonToSubscribeButton()
     {
         if (SubscribeButton == null) return;
-        Text txtBeginner = SubscribeButton.transform.Find("Text").GetComponent<Text>();
-        txtBeginner.text = languageStrings["subscribe"].ToString();
+        Text txtButton = SubscribeButton.transform.Find("Text").GetComponent<Text>();
+        txtButton.text = languageStrings["subscribe"].ToString();
 
         SubscribeButton.GetComponent<Button>().onClick = new Button.ButtonClickedEvent();
         SubscribeButton.GetComponent<Button>().onClick.AddListener(BuySubscription);
