@@ -295,7 +295,6 @@ public class User
             previouslySignedIn = loadedData.previouslySignedIn;
             problemRecordList = loadedData.problemRecordList;
             subscribed = loadedData.subscribed;
-            reader.Close();
             return true;
         }
         return false;
